@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Welrovo.Util
+{
+    public interface CocoEventDumper
+    {
+        void Register(Dictionary<int, CocoEventListenerInfoManager> d);
+        void Dump();
+    }
+}
