@@ -21,30 +21,31 @@ public class CoSdkReceiver : MonoBehaviour {
 		}
 		string callbackStr =  callbackArr[0];
 		if(callbackStr.Equals(loginComplete)){//登录成功
-			LoginComplete();
+			LoginComplete(param);
 		}else if(callbackStr.Equals(loginFail)){//登录失败
-			Logout();
+			LoginFail();
 		}else if(callbackStr.Equals(logout)){//退出登录成功 
+			Logout();
 		}else if(callbackStr.Equals(switchUser)){//切换帐号
 			SwitchUser();
 		}
 	}
 
 
-	private void LoginComplete(){
-		
+	private void LoginComplete(string msg){
+		FNSdk.Instance().runLoginCompleteCallback(msg);
 	}
 	
 	private void LoginFail(){
-		
+		FNSdk.Instance().runLoginFailCallback();
 	}
 	
 	private void Logout(){
-		
+		FNSdk.Instance().Reboot();
 	}
 	
 	private void SwitchUser(){
-		
+		FNSdk.Instance().Reboot();
 	}
 
 

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Collections;
 using Welrovo.Util;
+using Welrovo.GameData;
 using System.Security;
 using System.Collections.Generic;
 using System.Threading;
@@ -1058,6 +1059,10 @@ public class ResAsycnManager : MonoBehaviour
             if (list.Count >= 1)
             {
                 tempString += list[list.Count - 1] + "\t";
+            }
+            else
+            {
+                tempString += "\t";
             }
 
             tempString += item.mRelativePath + "\t";

@@ -304,6 +304,7 @@ public class ResSyncManager : MonoBehaviour
                 {
                     ResSyncItem resSyncItem = new ResSyncItem();
 
+                    resSyncItem.mBundleName = item.Value.GetBundleName();
                     resSyncItem.mUpdate = item.Value.GetUpdate();
                     resSyncItem.mUseCache = item.Value.GetCache();
                     resSyncItem.mBundleId = item.Value.GetID();
@@ -992,6 +993,16 @@ public class ResSyncManager : MonoBehaviour
 
     private void SaveServerSycnToVerFile()
     {
+        saveVerFile(mLocalResSyncDict);
+
+        LoggerHelper.Info("------- 热更新保存配置文件成功(" + _syncCounter.ToString() + ") ----------");
+    }
+
+    /// <summary>
+    /// 把资源列表写成VerFile.bytes（DES加密）保存到更新目录
+    /// </summary>
+    public static void saveVerFile(Dictionary<string, ResSyncItem> resSyncDict)
+    {
         string content = string.Empty;
 
         string firstLineContent = "NUM\tTEXT\tTEXT\tTEXT\tTEXT\tNUM\tNUM\tNUM\tNUM\tNUM";
@@ -999,7 +1010,7 @@ public class ResSyncManager : MonoBehaviour
         content = content + firstLineContent + "\n";
         content = content + secondLineContent + "\n";
 
-        foreach (KeyValuePair<string, ResSyncItem> serverResSyncItem in mLocalResSyncDict)
+        foreach (KeyValuePair<string, ResSyncItem> serverResSyncItem in resSyncDict)
         {
             ResSyncItem resSyncItem = serverResSyncItem.Value;
 
@@ -1069,8 +1080,6 @@ public class ResSyncManager : MonoBehaviour
         }
         fileContent = DESCrypto.EncryptDES(fileContent, DESCrypto.keyss);
         XMLParser.SaveText(path, fileContent);
-
-        LoggerHelper.Info("------- 热更新保存配置文件成功(" + _syncCounter.ToString() + ") ----------");
     }
 
     public void checkHotUpdate(Action<bool> callback)

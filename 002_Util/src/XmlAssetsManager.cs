@@ -6,6 +6,7 @@ using System;
 using LoaderLib.Utils;
 
 using Welrovo.Util;
+using Welrovo.GameData;
 
 
 /// <summary>
