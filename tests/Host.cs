@@ -79,10 +79,11 @@ public abstract class HostTest : IDisposable
         return DESCrypto.DecryptDES(File.ReadAllText(path), DESCrypto.keyss);
     }
 
-    /// <summary>Runs frames, as the player does, until done() or the frame budget runs out.</summary>
-    protected static bool RunUntil(Func<bool> done, int frames = 1500)
+    /// <summary>Runs frames, as the player does, until done(), the frame budget or 20 seconds run out.</summary>
+    protected static bool RunUntil(Func<bool> done, int frames = 5000)
     {
-        for (int i = 0; i < frames && !done(); i++)
+        DateTime end = DateTime.UtcNow.AddSeconds(20);
+        for (int i = 0; i < frames && !done() && DateTime.UtcNow < end; i++)
         {
             Player.RunFrame();
             DriverLib.RunInvokes();

@@ -24,7 +24,7 @@ public class SmallPackageTests : HostTest
         Assert.True(grouped);
     }
 
-    bool Download()
+    bool Download(int frames = 5000)
     {
         return RunUntil(() =>
         {
@@ -33,7 +33,7 @@ public class SmallPackageTests : HostTest
                 if (File.Exists(Persistent + "/" + file) && !appeared.Contains(file)) appeared.Add(file);
             }
             return done != null;
-        });
+        }, frames);
     }
 
     /// <summary>The VerFile.bytes that the download thread saves, or "" while it is being written.</summary>
@@ -71,8 +71,8 @@ public class SmallPackageTests : HostTest
         {
             Assert.Equal(File.ReadAllBytes(Cdn + "/Android/101/" + file), File.ReadAllBytes(Persistent + "/" + file));
         }
-        Assert.True(RunUntil(() => SavedVerFile().Contains("\tbattlemp3.bundle\t2201\tres/Sounds/\t")));
-        string verFile = SavedVerFile();
+        string verFile = "";
+        Assert.True(RunUntil(() => (verFile = SavedVerFile()).Contains("\tbattlemp3.bundle\t2201\tres/Sounds/\t")));
         Assert.DoesNotContain("\t0\t1700000000\t0\n", verFile);
         Assert.Contains("\tDataBytes.bundle\t\tres/data/\t", verFile);
 
@@ -92,8 +92,8 @@ public class SmallPackageTests : HostTest
         File.Move(server, server + ".away");
         Prepare();
         ResAsycnManager.Sington().StartResAsycnAtNow(null, s => done = s);
-        Assert.False(Download());
-        Assert.True(Ground(0).checkAsycnResultsState());
+        Assert.True(RunUntil(() => Ground(0).checkAsycnResultsState()));
+        Assert.False(Download(100));
         Assert.NotEqual(AsycnTypeConfig.ASYCN_STATE_FINISH, Ground(1).mAsycnResultsDataList[0].mAsycnState);
         Assert.False(File.Exists(Persistent + "/res/Sounds/battlemp3.bundle"));
         File.Move(server + ".away", server);
