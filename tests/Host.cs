@@ -11,7 +11,7 @@ using Xunit;
 /// Plays the host for each test: a fresh stand-in engine on Android, stubs/package as the install
 /// package, a new persistent folder, and stubs/cdn (or a copy of it) as the resource server.
 /// </summary>
-public abstract class HostTest : IDisposable
+public abstract class HostTest
 {
     public static readonly string Root = FindRoot();
     public static readonly string Package = Path.Combine(Root, "stubs", "package");
@@ -33,11 +33,6 @@ public abstract class HostTest : IDisposable
         ResAsycnManager.HaveSelectRoleAndEnterGame = false;
         // the Driver's object carries the platform receivers; disabled, it doesn't start the jobs itself
         new GameObject("Driver").AddComponent<Driver>().enabled = false;
-    }
-
-    public void Dispose()
-    {
-        Player.Reset();
     }
 
     static string FindRoot()

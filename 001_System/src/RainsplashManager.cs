@@ -51,7 +51,6 @@ public class RainsplashManager : MonoBehaviour
         mPreGennedMesh.vertices = vertices;
         mPreGennedMesh.uv = uvs;
         mPreGennedMesh.triangles = triangles;
-        mPreGennedMesh.RecalculateBounds();
         return mPreGennedMesh;
     }
 }

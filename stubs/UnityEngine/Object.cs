@@ -1,6 +1,5 @@
 // Part of a stand-in for the Unity engine: objects, game objects, components and transforms.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -214,7 +213,7 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         private Transform _parent;
         internal List<Transform> children = new List<Transform>();
@@ -231,10 +230,6 @@ namespace UnityEngine
                 if (value != null) value.children.Add(this);
             }
         }
-
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
-        public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         public Vector3 position { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { OSXEditor, OSXPlayer, WindowsPlayer, WindowsWebPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
+    public enum RuntimePlatform { OSXEditor, WindowsWebPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
 
     public enum ThreadPriority { Low, BelowNormal, Normal, High }
 
@@ -36,7 +36,7 @@ namespace UnityEngine
 
         public static void SetInt(string key, int value) { lock (ints) ints[key] = value; }
 
-        public static void DeleteAll() { lock (ints) ints.Clear(); }
+        internal static void DeleteAll() { lock (ints) ints.Clear(); }
     }
 
     public static class SystemInfo
@@ -57,7 +57,6 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime { get; internal set; }
-        public static float time { get; internal set; }
         public static float realtimeSinceStartup { get; internal set; }
     }
 

@@ -28,7 +28,7 @@ namespace UnityEngine
         /// <summary>Each call made on the Android activity, as "method(arg1,arg2)".</summary>
         public static List<string> AndroidCalls { get; } = new List<string>();
 
-        /// <summary>What the last frame's OnGUI drew: "Box:text", "Label:text", "Button:text".</summary>
+        /// <summary>What the last frame's OnGUI drew: "Box:text", "Button:text".</summary>
         public static List<string> Drawn { get; private set; } = new List<string>();
 
         /// <summary>Queues a platform message, delivered at the start of the next frame. Thread-safe.</summary>
@@ -82,7 +82,6 @@ namespace UnityEngine
             lastDrawn = drawn;
 
             Time.deltaTime = deltaTime;
-            Time.time += deltaTime;
             Time.realtimeSinceStartup += deltaTime;
         }
 
@@ -104,7 +103,6 @@ namespace UnityEngine
             Application.hasQuit = false;
             NetworkType = "WIFI";
             Time.deltaTime = 0f;
-            Time.time = 0f;
             Time.realtimeSinceStartup = 0f;
         }
 

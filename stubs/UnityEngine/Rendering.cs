@@ -23,15 +23,12 @@ namespace UnityEngine
             Vector2 v;
             return offsets.TryGetValue(propertyName, out v) ? v : Vector2.zero;
         }
-
-        internal override void OnCloned() { offsets = new Dictionary<string, Vector2>(offsets); }
     }
 
     public class Renderer : Component
     {
         private Material _instance;
 
-        public bool enabled { get; set; } = true;
         public Material sharedMaterial { get; set; }
 
         /// <summary>This renderer's own copy of sharedMaterial, made on first use.</summary>
@@ -47,7 +44,6 @@ namespace UnityEngine
                 }
                 return _instance;
             }
-            set { _instance = value; sharedMaterial = value; }
         }
     }
 
@@ -57,25 +53,7 @@ namespace UnityEngine
 
     public class MeshFilter : Component
     {
-        private Mesh _instance;
-
         public Mesh sharedMesh { get; set; }
-
-        /// <summary>This filter's own copy of sharedMesh, made on first use.</summary>
-        public Mesh mesh
-        {
-            get
-            {
-                if ((object)_instance == null || (object)sharedMesh != _instance)
-                {
-                    _instance = (object)sharedMesh != null ? (Mesh)sharedMesh.CloneMembers() : new Mesh();
-                    _instance.name = ((object)sharedMesh != null ? sharedMesh.name : "") + " Instance";
-                    sharedMesh = _instance;
-                }
-                return _instance;
-            }
-            set { _instance = value; sharedMesh = value; }
-        }
     }
 
     public class Mesh : Object
@@ -83,26 +61,6 @@ namespace UnityEngine
         public Vector3[] vertices { get; set; } = new Vector3[0];
         public Vector2[] uv { get; set; } = new Vector2[0];
         public int[] triangles { get; set; } = new int[0];
-        public Bounds bounds { get; set; }
-
-        public void RecalculateBounds()
-        {
-            if (vertices == null || vertices.Length == 0) { bounds = new Bounds(Vector3.zero, Vector3.zero); return; }
-            Vector3 min = vertices[0], max = vertices[0];
-            foreach (Vector3 v in vertices)
-            {
-                min = new Vector3(Mathf.Min(min.x, v.x), Mathf.Min(min.y, v.y), Mathf.Min(min.z, v.z));
-                max = new Vector3(Mathf.Max(max.x, v.x), Mathf.Max(max.y, v.y), Mathf.Max(max.z, v.z));
-            }
-            bounds = new Bounds((min + max) * 0.5f, max - min);
-        }
-
-        internal override void OnCloned()
-        {
-            if (vertices != null) vertices = (Vector3[])vertices.Clone();
-            if (uv != null) uv = (Vector2[])uv.Clone();
-            if (triangles != null) triangles = (int[])triangles.Clone();
-        }
     }
 
     public class ParticleSystem : Component
@@ -136,8 +94,6 @@ namespace UnityEngine
     public static class GUI
     {
         public static void Box(Rect position, string text) { Add("Box:" + text); }
-
-        public static void Label(Rect position, string text) { Add("Label:" + text); }
 
         /// <summary>True when the host pressed this text (Player.PressButton) before this frame.</summary>
         public static bool Button(Rect position, string text)

@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW : IDisposable
+    public class WWW
     {
         private static readonly HttpClient http = new HttpClient();
         private byte[] _bytes;
@@ -46,8 +46,6 @@ namespace UnityEngine
                 return _bundle;
             }
         }
-
-        public void Dispose() { }
 
         private async Task Load()
         {
@@ -147,16 +145,13 @@ namespace UnityEngine
                 all[i] = new TextAsset(entries[i].Value) { name = Path.GetFileNameWithoutExtension(FileName(entries[i].Key)) };
             return all;
         }
-
-        public void Unload(bool unloadAllLoadedObjects) { }
     }
 
     public class TextAsset : Object
     {
         private readonly byte[] _bytes;
 
-        public TextAsset(string text) { _bytes = Encoding.UTF8.GetBytes(text ?? ""); }
-        public TextAsset(byte[] bytes) { _bytes = bytes ?? new byte[0]; }
+        internal TextAsset(byte[] bytes) { _bytes = bytes; }
 
         public string text { get { return WWW.Utf8(_bytes); } }
         public byte[] bytes { get { return _bytes; } }

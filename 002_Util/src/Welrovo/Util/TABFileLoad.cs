@@ -20,12 +20,10 @@ namespace Welrovo.Util
     /// </summary>
     public class TABFileLoad
     {
-        private string mFileName;
         private List<List<FIELD>> mRows = new List<List<FIELD>>();
 
         public TABFileLoad(string name)
         {
-            mFileName = name;
         }
 
         public int RowsNum
