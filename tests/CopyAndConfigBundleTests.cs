@@ -62,13 +62,16 @@ public class CopyAndConfigBundleTests : HostTest
         Assert.True(File.Exists(Persistent + "/res/UIPrefabs/Oldprefab.bundle"));
     }
 
-    static void LoadBundles(bool fonts = false)
+    /// <summary>Loads the config bundles, or the font's, and gives what the loader's own listener heard.</summary>
+    static List<string> LoadBundles(bool fonts = false)
     {
         bool? done = null;
-        if (fonts) XmlAssetsManager.Instance.LoadFontAssetsData(null, s => done = s);
-        else XmlAssetsManager.Instance.LoadXmlAssetsData(null, s => done = s);
+        var heard = new List<string>();
+        if (fonts) XmlAssetsManager.Instance.LoadFontAssetsData((i, n) => heard.Add(i + "/" + n), s => done = s);
+        else XmlAssetsManager.Instance.LoadXmlAssetsData((i, n) => heard.Add(i + "/" + n), s => done = s);
         Assert.True(RunUntil(() => done != null));
         Assert.True(done);
+        return heard;
     }
 
     [Fact]
@@ -93,10 +96,12 @@ public class CopyAndConfigBundleTests : HostTest
         WriteBundle(Persistent + "/res/Scene/grid/SceneGrid.bundle", "6001.xml", "<GRID persistent=\"1\"/>");
         WriteBundle(Persistent + "/res/UIPrefabs/UIRes/msyhttfFont.ab", "msyh.ttf", "font");
         XmlAssetsManager.mMsyhFontAsset = null;
-        LoadBundles();
+        List<string> configHeard = LoadBundles();
         Assert.Equal("<GRID persistent=\"1\"/>", XmlAssetsManager.LoadSceneGridXml("6001"));
         Assert.Contains("groundId", XmlAssetsManager.LoadSceneConfigXml("ResAsyncGround"));
-        LoadBundles(true);
+        int configReports = configHeard.Count;
+        Assert.Equal("0/4", LoadBundles(true)[0]); // the font loader's own listener hears its start
+        Assert.Equal(configReports, configHeard.Count);
         Assert.NotNull(XmlAssetsManager.mMsyhFontAsset);
     }
 

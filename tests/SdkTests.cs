@@ -76,6 +76,12 @@ public class SdkTests : HostTest
         Send("LoginCancel", "");
         Send("LoginComplete", "u3");
         Assert.Equal(new[] { "ok:u1", "fail", "again", "ok:u3" }, heard);
+
+        // the answer reaches one receiver, so a handler that throws still runs once
+        int runs = 0;
+        FNSdk.Instance().Login(m => { runs++; throw new System.Exception("handler"); }, null);
+        Send("LoginComplete", "u4");
+        Assert.Equal(1, runs);
     }
 
     [Fact]
@@ -167,6 +173,7 @@ public class SdkTests : HostTest
         Send("InvokeCallback", "code" + S + "http://s/u?a=1,b");
         Send("InvokeCallback", "a" + S + "b" + S + "c");
         Send("BatteryState", "80");
+        CocoEventDispatcher.TriggerEvent(9004); // no listener: nothing runs
         Assert.Equal(new[] { "code|http://s/u?a=1,b", "failed", "battery:80" }, heard);
     }
 
@@ -218,15 +225,20 @@ public class SdkTests : HostTest
     [Fact]
     public void IosResultsReachTheSdkAsTheAndroidAnswersDo()
     {
+        Object.Destroy(GameObject.Find("Driver"));
+        Application.platform = RuntimePlatform.IPhonePlayer;
+        new GameObject("Driver").AddComponent<Driver>().enabled = false;
         var heard = new List<string>();
         FNSdk.Instance().Login(m => heard.Add(m), () => heard.Add("fail"));
         Send("IAPCallback", "LoginComplete,u1,tok");
+        FNSdk.Instance().Login(m => heard.Add(m), () => heard.Add("fail"));
+        Send("IAPCallback", "LoginComplete");
         FNSdk.Instance().Login(m => heard.Add(m), () => heard.Add("fail"));
         Send("IAPCallback", "LoginFail");
         Player.AndroidCalls.Clear();
         Send("IAPCallback", "Logout");
         Send("IAPCallback", "SwitchUser");
-        Assert.Equal(new[] { "LoginComplete,u1,tok", "fail" }, heard);
+        Assert.Equal(new[] { "u1,tok", "", "fail" }, heard);
         Assert.Equal(new[] { F.Reboot + "()", F.Reboot + "()" }, Player.AndroidCalls);
     }
 }

@@ -21,7 +21,7 @@ public class CoSdkReceiver : MonoBehaviour {
 		}
 		string callbackStr =  callbackArr[0];
 		if(callbackStr.Equals(loginComplete)){//登录成功
-			LoginComplete(param);
+			LoginComplete(param.Length > callbackStr.Length ? param.Substring(callbackStr.Length + 1) : "");
 		}else if(callbackStr.Equals(loginFail)){//登录失败
 			LoginFail();
 		}else if(callbackStr.Equals(logout)){//退出登录成功 

@@ -9,8 +9,8 @@ public class Driver : MonoBehaviour
     void Awake()
     {
         DontDestroyOnLoad(gameObject);
-        gameObject.AddComponent<FNSdkCallbackUnity>();
-        gameObject.AddComponent<CoSdkReceiver>();
+        if (Application.platform == RuntimePlatform.IPhonePlayer) gameObject.AddComponent<CoSdkReceiver>();
+        else gameObject.AddComponent<FNSdkCallbackUnity>();
         FNSdk.Instance().SetAndroidCallbackUnityObjectName(gameObject.name);
         FNSdk.Instance().InitSupportFuncCallBackUnity();
         CopyFile2Persistent.createInstance(gameObject);

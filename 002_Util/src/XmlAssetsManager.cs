@@ -520,7 +520,7 @@ public class XmlAssetsManager
 
 
         //打开进度条
-        if (progressCallBack != null) progressCallBack(0, 4);
+        if (progress != null) progress(0, 4);
         if (Application.platform == RuntimePlatform.WindowsWebPlayer)
         {
 		    //字体库
