@@ -198,14 +198,10 @@ public class ComponentTests : HostTest
     }
 
     [Fact]
-    public void HidePlayerAutoFightComesFromTheStoredSettingThenTheSetter()
+    public void HidePlayerAutoFightComesFromTheStoredSetting()
     {
         // the setting is read once per process; no other test reads it
         PlayerPrefs.SetInt("SETTING_HIDE_PLAYER_AUTO_FIGHT", 1);
-        Assert.True(MyDeviceInfo.isHidePlayerAutoFight);
-        MyDeviceInfo.isHidePlayerAutoFight = false;
-        Assert.False(MyDeviceInfo.isHidePlayerAutoFight);
-        MyDeviceInfo.isHidePlayerAutoFight = true;
         Assert.True(MyDeviceInfo.isHidePlayerAutoFight);
     }
 

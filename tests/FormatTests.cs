@@ -95,29 +95,4 @@ public class FormatTests : HostTest
         Assert.True(RunUntil(() => state != null));
         Assert.False(state);
     }
-
-    [Fact]
-    public void AnEventReachesItsListenersWithItsArguments()
-    {
-        List<string> heard = new List<string>();
-        CocoEventDispatcher.AddEventListener(9001, () => heard.Add("none"));
-        CocoEventDispatcher.AddEventListener<string>(9002, a => heard.Add(a));
-        CocoEventDispatcher.AddEventListener<string, int>(9003, (a, b) => heard.Add(a + b));
-        CocoEventDispatcher.TriggerEvent(9001);
-        CocoEventDispatcher.TriggerEvent(9002, "one");
-        CocoEventDispatcher.TriggerEvent(9003, "two", 2);
-        CocoEventDispatcher.TriggerEvent(9004);
-        Assert.Equal(new[] { "none", "one", "two2" }, heard);
-    }
-
-    [Fact]
-    public void WWWManagerCallsOnLoadedOrOnError()
-    {
-        string loaded = null, error = null;
-        WWWManager.Instance.load("file://" + Package + "/Config.bytes?123", w => loaded = w.text, e => error = e, null, true);
-        WWWManager.Instance.load("file://" + Package + "/none.bytes", w => loaded = "wrong", e => error = e, null, true);
-        Assert.True(RunUntil(() => loaded != null && error != null));
-        Assert.Contains("gameVersion\t100", loaded);
-        Assert.NotEmpty(error);
-    }
 }

@@ -14,7 +14,6 @@ namespace UnityEngine
         {
             if (this != activity) return;
             if (args == null) args = new object[0];
-            if (args.Length == 1 && args[0] is object[]) args = (object[])args[0];
             string entry = methodName + "(" + string.Join(",", args) + ")";
             lock (Player.AndroidCalls) Player.AndroidCalls.Add(entry);
             Debug.Log("[Android] " + entry);

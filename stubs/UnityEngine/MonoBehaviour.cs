@@ -43,8 +43,6 @@ namespace UnityEngine
             if (!owner) { done = true; return; }
             WWW www = wait as WWW;
             if (www != null && !www.isDone) return;
-            Coroutine other = wait as Coroutine;
-            if (other != null && !other.done) return;
             wait = null;
             Run();
         }

@@ -75,8 +75,6 @@ namespace UnityEngine
         internal readonly List<Component> components = new List<Component>();
         private Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name) : this(name, true) { }
 
         private GameObject(string name, bool withTransform)

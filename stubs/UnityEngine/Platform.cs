@@ -6,9 +6,9 @@ namespace UnityEngine
 {
     public enum RuntimePlatform { OSXEditor, WindowsWebPlayer, WindowsEditor, IPhonePlayer, Android, LinuxPlayer }
 
-    public enum ThreadPriority { Low, BelowNormal, Normal, High }
+    public enum ThreadPriority { Normal, High }
 
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
+    public enum DeviceType { Handheld }
 
     public static class Application
     {

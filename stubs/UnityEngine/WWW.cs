@@ -18,7 +18,7 @@ namespace UnityEngine
         private AssetBundle _bundle;
         private bool _bundleMade;
 
-        /// <summary>Starts loading at once in the background: file:, jar:file:, http: and https: URLs.</summary>
+        /// <summary>Starts loading at once in the background: file:, http: and https: URLs.</summary>
         public WWW(string url)
         {
             this.url = url;
@@ -52,7 +52,6 @@ namespace UnityEngine
             try
             {
                 string u = url ?? "";
-                if (u.StartsWith("jar:", StringComparison.OrdinalIgnoreCase)) u = u.Substring(4);
                 if (u.StartsWith("file:", StringComparison.OrdinalIgnoreCase))
                 {
                     int q = u.IndexOf('?');
