@@ -484,10 +484,12 @@ public class XmlAssetsManager
         if (!string.IsNullOrEmpty(w.error))
         {
             if(loaded != null) loaded(null, path);
+            w.Dispose();
             yield break;
         }
         if(loaded != null)
         loaded(w.assetBundle, w.url);
+        w.Dispose();
     }
 
     public static XmlAssetsManager Instance
@@ -544,6 +546,7 @@ public class XmlAssetsManager
 		    }
 		    pathList.Add(pathFont);
         }	
+        mTagLoadConfigErroyTimes = 0;
         mResErroyConfigsPathList.Clear();
         LoadResConfigData(pathList, progress, callback);
     }

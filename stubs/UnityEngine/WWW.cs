@@ -9,7 +9,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWW
+    public class WWW : IDisposable
     {
         private static readonly HttpClient http = new HttpClient();
         private byte[] _bytes;
@@ -45,6 +45,12 @@ namespace UnityEngine
                 }
                 return _bundle;
             }
+        }
+
+        /// <summary>Lets go of the downloaded bytes; a bundle already taken from them stays.</summary>
+        public void Dispose()
+        {
+            _bytes = null;
         }
 
         private async Task Load()
