@@ -62,7 +62,7 @@ public class ComponentTests : HostTest
     }
 
     [Fact]
-    public void ParticleScaleMultipliesTheStartSizesByEachNewScale()
+    public void ParticleScaleScalesTheOriginalStartSizes()
     {
         GameObject go = new GameObject("Fx");
         ParticleSystem a = go.AddComponent<ParticleSystem>();
@@ -72,8 +72,11 @@ public class ComponentTests : HostTest
         scale.scale = 2;
         scale.scale = 3;
         scale.scale = 3;
-        Assert.Equal(6f, a.startSize);
-        Assert.Equal(3f, b.startSize);
+        Assert.Equal(3f, a.startSize);
+        Assert.Equal(1.5f, b.startSize);
+        scale.scale = 1;
+        Assert.Equal(1f, a.startSize);
+        Assert.Equal(0.5f, b.startSize);
     }
 
     [Fact]

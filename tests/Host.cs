@@ -27,6 +27,7 @@ public abstract class HostTest
         SystemConfig.RES_SYNC_STABLE_URL = "file://" + Cdn + "/";
         SystemConfig.gameConfig = new GameConfig();
         SystemConfig.serverConfig = new GameConfig();
+        SystemConfig.openDataEncrypt = true;
         VersionManager.Instance.BundleInfoDic.Clear();
         VersionManager.SyncAssetSomeoneLost = false;
         ResAsycnManager.WifiEquipmenInfo = "WIFI";

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 using Welrovo.Util;
@@ -41,6 +42,16 @@ public class HotUpdateTests : HostTest
         }
         Assert.Equal(File.ReadAllText(Cdn + "/Android/Config.bytes"), File.ReadAllText(Persistent + "/Config.bytes"));
         Assert.Equal(101, SystemConfig.gameConfig.gameVersion);
+    }
+
+    [Fact]
+    public void WithEncryptionOffTheSavedVerFileReadsBack()
+    {
+        SystemConfig.openDataEncrypt = false;
+        ResSyncItem item = new ResSyncItem { mBundleId = 9, mBundleName = "Shopprefab.bundle", mAssetIds = new List<ulong>(), mRelativePath = "res/UIPrefabs/", mUpdate = 1 };
+        ResSyncManager.saveVerFile(new Dictionary<string, ResSyncItem> { { item.mBundleName, item } });
+        LoadConfig();
+        Assert.Equal(1, VersionManager.Instance.BundleInfoDic["Shopprefab.bundle"].GetUpdate());
     }
 
     [Fact]

@@ -62,7 +62,7 @@ public class SdkTests : HostTest
     }
 
     [Fact]
-    public void LoginAnswersRunOneCallbackOnceAndAFailHandlerMayLogInAgain()
+    public void LoginAnswersRunOneCallbackOnceAndAHandlerMayLogInAgain()
     {
         var heard = new List<string>();
         void Login() => FNSdk.Instance().Login(m => heard.Add("ok:" + m), () => heard.Add("fail"));
@@ -75,12 +75,16 @@ public class SdkTests : HostTest
         FNSdk.Instance().Login(null, () => { heard.Add("again"); Login(); });
         Send("LoginCancel", "");
         Send("LoginComplete", "u3");
-        Assert.Equal(new[] { "ok:u1", "fail", "again", "ok:u3" }, heard);
+        FNSdk.Instance().Login(m => { heard.Add("switch"); Login(); }, null);
+        Send("LoginComplete", "u5");
+        Send("LoginComplete", "u6");
+        Assert.Equal(new[] { "ok:u1", "fail", "again", "ok:u3", "switch", "ok:u6" }, heard);
 
-        // the answer reaches one receiver, so a handler that throws still runs once
+        // the answer reaches one receiver, so a handler that throws runs once, and not again later
         int runs = 0;
         FNSdk.Instance().Login(m => { runs++; throw new System.Exception("handler"); }, null);
         Send("LoginComplete", "u4");
+        Send("LoginComplete", "u7");
         Assert.Equal(1, runs);
     }
 

@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using UnityEngine;
 using Welrovo.Util;
+using Welrovo.GameData;
 using Xunit;
 
 /// <summary>The background small-package download: ResAsycnManager.</summary>
@@ -83,6 +84,22 @@ public class SmallPackageTests : HostTest
         ResAsycnManager.HaveSelectRoleAndEnterGame = true;
         RunFrames(3);
         Assert.Equal(1, awards);
+    }
+
+    [Fact]
+    public void WithEncryptionOffTheSavedVerFileReadsBack()
+    {
+        Prepare();
+        SystemConfig.openDataEncrypt = false;
+        ResAsycnManager.Sington().StartResAsycnAtNow(null, s => done = s);
+        Assert.True(Download());
+        // read back as the next start does, once the download thread has written it
+        Assert.True(RunUntil(() =>
+        {
+            LoadConfig();
+            BundleInfoData info;
+            return VersionManager.Instance.BundleInfoDic.TryGetValue("battlemp3.bundle", out info) && info.GetUpdate() == 1;
+        }));
     }
 
     [Fact]

@@ -26,7 +26,8 @@ public class StartTests : HostTest
         foreach (string file in new[] { "res/UIPrefabs/Loginprefab.bundle", "res/UIPrefabs/Shopprefab.bundle",
             "res/Scene/6001unity.unity3d", "res/UIPrefabs/BagprefabPrefab.ab", "res/Sounds/battlemp3.bundle", "VerFile.bytes" })
         {
-            Assert.True(File.Exists(Path.Combine(Persistent, file)), file);
+            // the download thread rewrites VerFile.bytes as it ends
+            Assert.True(RunUntil(() => File.Exists(Path.Combine(Persistent, file))), file);
         }
     }
 }

@@ -374,9 +374,10 @@ public class CopyFile2Persistent : MonoBehaviour
                 Utils.DeleteFile(tempPath + fileName);
                 try
                 {
-                    FileStream fs = new FileStream(tempPath + fileName, FileMode.OpenOrCreate);
-                    fs.Write(bytes, 0, bytes.Length);
-                    fs.Close();
+                    using (FileStream fs = new FileStream(tempPath + fileName, FileMode.OpenOrCreate))
+                    {
+                        fs.Write(bytes, 0, bytes.Length);
+                    }
                 }
                 catch (Exception ex)
                 {

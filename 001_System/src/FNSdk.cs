@@ -112,12 +112,13 @@ public class FNSdk
             case "NotSDCard":
                 break;
             case "NotNewVersion":
-                // Runs the continuation once and clears it, so a repeated report does not continue
-                // twice.
+                // Clears the continuation and runs it once, so a repeated report does not continue
+                // twice and a new CheckUpdate from inside it keeps its callback.
                 if (_notNewVersionCallBack != null)
                 {
-                    _notNewVersionCallBack();
+                    System.Action tempFun = _notNewVersionCallBack;
                     _notNewVersionCallBack = null;
+                    tempFun();
                 }
                 break;
             case "NetWorkError":
@@ -193,12 +194,15 @@ public class FNSdk
 
     public void runLoginCompleteCallback(string msg)
     {
-        if (_loginCompleteCallBack != null)
-            _loginCompleteCallBack(msg);
+        // Both callbacks are cleared before invoking, so that only one outcome fires per Login and
+        // the handler can call Login again without its new callbacks being wiped.
+        System.Action<string> tempFun = _loginCompleteCallBack;
 
-        // Both callbacks are cleared so that only one outcome fires per Login.
         _loginCompleteCallBack = null;
         _loginFailCallBack = null;
+
+        if (tempFun != null)
+            tempFun(msg);
     }
 
     public void runLoginFailCallback()
@@ -478,15 +482,17 @@ public class FNSdk
         LoggerHelper.Info("向Android获取相册照片返回：" + msg);
         if (_takePhotoCallback != null)
         {
+            // The list is cleared before the result is handed on, so the next request, even one
+            // made from inside a callback, starts a fresh one.
+            System.Action<string> tempFun = _takePhotoCallback;
+            _takePhotoCallback = null;
+
             // An empty result is passed on as an empty string. Otherwise msg is a file name under
             // persistentDataPath, so "a.jpg" becomes persistentDataPath + "/a.jpg".
             if(string.IsNullOrEmpty(msg))
-                _takePhotoCallback(string.Empty);
+                tempFun(string.Empty);
             else
-               _takePhotoCallback(Application.persistentDataPath + "/" + msg);
-
-            // The list is cleared after one result, so the next request starts a fresh one.
-            _takePhotoCallback = null;
+               tempFun(Application.persistentDataPath + "/" + msg);
         }
     }
     #endregion

@@ -1,8 +1,10 @@
 using UnityEngine;
+using System.Collections.Generic;
 
 public class ParticleScale : MonoBehaviour
 {
     float _scale = 1.0f;
+    Dictionary<ParticleSystem, float> _startSizes = new Dictionary<ParticleSystem, float>();
     public float scale
     {
         set
@@ -22,8 +24,8 @@ public class ParticleScale : MonoBehaviour
     }
 
     /// <summary>
-    /// This multiplies the current start sizes by the new value, not by its ratio to the old one.
-    /// Setting 2 and then 3 leaves sizes six times the original.
+    /// Sets each start size to its size when first seen times the scale: setting 2 and then 3
+    /// leaves sizes three times the original, and setting 1 brings them back.
     /// </summary>
     void updateScale()
     {
@@ -33,7 +35,9 @@ public class ParticleScale : MonoBehaviour
         {
             for (int i = 0, iMax = pss.Length; i < iMax; i++)
             {
-                pss[i].startSize *= _scale;
+                float size;
+                if (!_startSizes.TryGetValue(pss[i], out size)) _startSizes[pss[i]] = size = pss[i].startSize;
+                pss[i].startSize = size * _scale;
             }
         }
     }

@@ -127,6 +127,8 @@ public class ResAsycnManager : MonoBehaviour
     private ulong mTagLoadAssetAllSize = 0;//当加载成功后，且本地的verfile未修改是，缓存的加载成功的大小。当>=1000*1000byte时，将缓存的mTagLoadAssetAllSize归0。本地的verfile
     private bool mJustTestAtNow = false; //当是否测试小包资源加载流程的开关
     private bool mLockSaveAsycn = false; //存储verfile的锁
+    private bool mSaveAsycnAgain = false; //存储verfile时又来了存储请求，存完后接着再存一次
+    private readonly object mSaveAsycnLock = new object();
 
     private System.Action<bool> mResAsycnFinishCallback = null;//偷窥（在Check+类型的函数中进行赋值）小包资源加载结束事件
 
@@ -1015,11 +1017,15 @@ public class ResAsycnManager : MonoBehaviour
 
     private void SaveAsycnVersionThread()
     {
-        if (this.mLockSaveAsycn)
+        lock (this.mSaveAsycnLock)
         {
-            return;
+            if (this.mLockSaveAsycn)
+            {
+                this.mSaveAsycnAgain = true;
+                return;
+            }
+            this.mLockSaveAsycn = true;
         }
-        this.mLockSaveAsycn = true;
         string path = SystemConfig.GetVerFilePath(true);
         List<ResSyncItem> mLocalResSyncListEx = new List<ResSyncItem>();
         foreach (var item in ResAsycnManager.mLocalResSyncList)
@@ -1030,13 +1036,14 @@ public class ResAsycnManager : MonoBehaviour
             }
         }
         Thread tag = new Thread(
-            () => { SaveAsycnListToVerFile(mLocalResSyncListEx, path); }
+            () => { while (SaveAsycnListToVerFile(mLocalResSyncListEx, path)) { } }
         );
         tag.Start();
 
     }
 
-    private void SaveAsycnListToVerFile(List<ResSyncItem> localResSyncList, string filePath)
+    //返回true：存储时又来了存储请求，要接着再存一次
+    private bool SaveAsycnListToVerFile(List<ResSyncItem> localResSyncList, string filePath)
     {
         string text = string.Empty;
         string NUM_TYPE = "NUM\tTEXT\tTEXT\tTEXT\tTEXT\tNUM\tNUM\tNUM\tNUM\tNUM";
@@ -1104,14 +1111,20 @@ public class ResAsycnManager : MonoBehaviour
         {
             File.Delete(filePath);
         }
-        string saveBuffer = DESCrypto.EncryptDES(dataTemp, DESCrypto.keyss);
+        string saveBuffer = SystemConfig.openDataEncrypt ? DESCrypto.EncryptDES(dataTemp, DESCrypto.keyss) : dataTemp;
         XMLParser.SaveText(filePath, saveBuffer);
 
         if (mJustTestAtNow)
         {
             XMLParser.SaveText(filePathEx, dataTemp);
         }
-        this.mLockSaveAsycn = false;
+        lock (this.mSaveAsycnLock)
+        {
+            //列表里的资源项就是加载时改的那些，再存一次就存下最新的状态
+            this.mLockSaveAsycn = this.mSaveAsycnAgain;
+            this.mSaveAsycnAgain = false;
+            return this.mLockSaveAsycn;
+        }
     }
 
     public bool CheckUIAsycnAssetWithFile(string filename, System.Action<bool> finishCallback = null, bool fromLoginScene = false, bool hideDialog = false)

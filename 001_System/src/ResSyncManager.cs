@@ -323,6 +323,8 @@ public class ResSyncManager : MonoBehaviour
         LoggerHelper.Info("******************02 mLocalResSyncDict.Count => " + mLocalResSyncDict.Count.ToString());
 
         mUpdateResSyncList.Clear();
+        mLoadAllAssetSize = 0;
+        mLoadCompleteAssetSize = 0;
 
         #region 处理文件的预下载，热更新处理
 
@@ -734,12 +736,13 @@ public class ResSyncManager : MonoBehaviour
                         File.Delete(bundleFilePath);
                     }
 
-                    FileStream fs = new FileStream(bundleFilePath, FileMode.Create);
-                    if (fs != null)
+                    using (FileStream fs = new FileStream(bundleFilePath, FileMode.Create))
                     {
-                        fs.Write(data.bytes, 0, data.bytes.Length);
+                        if (fs != null)
+                        {
+                            fs.Write(data.bytes, 0, data.bytes.Length);
+                        }
                     }
-                    fs.Close();
 
                     mLocalResSyncDict[mUpdateResSyncList[_syncCounter].mBundleName] = mUpdateResSyncList[_syncCounter].Clone();
                     mLocalResSyncDict[mUpdateResSyncList[_syncCounter].mBundleName].mUpdate = 1;
@@ -999,7 +1002,7 @@ public class ResSyncManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 把资源列表写成VerFile.bytes（DES加密）保存到更新目录
+    /// 把资源列表写成VerFile.bytes（openDataEncrypt时DES加密）保存到更新目录
     /// </summary>
     public static void saveVerFile(Dictionary<string, ResSyncItem> resSyncDict)
     {
@@ -1078,7 +1081,10 @@ public class ResSyncManager : MonoBehaviour
         {
             File.Delete(path);
         }
-        fileContent = DESCrypto.EncryptDES(fileContent, DESCrypto.keyss);
+        if (SystemConfig.openDataEncrypt)
+        {
+            fileContent = DESCrypto.EncryptDES(fileContent, DESCrypto.keyss);
+        }
         XMLParser.SaveText(path, fileContent);
     }
 
