@@ -437,7 +437,7 @@ public class ResAsycnManager : MonoBehaviour
                         {
                             AsycnCasesData tagAsycnCases = new AsycnCasesData();
                             tagAsycnCases.mGroundName = tagAsycnGround.mGroundName;
-                            tagAsycnCases.mAsycnCasesType = "cases_scene";
+                            tagAsycnCases.mAsycnCasesType = AsycnTypeConfig.ASYCN_CASES_SCENE;
                             foreach (DictionaryEntry item in childNode.Attributes)
                             {
                                 string attribute = item.Key.ToString();
@@ -465,7 +465,7 @@ public class ResAsycnManager : MonoBehaviour
                         {
                             AsycnCasesData tagAsycnCases = new AsycnCasesData();
                             tagAsycnCases.mGroundName = tagAsycnGround.mGroundName;
-                            tagAsycnCases.mAsycnCasesType = "cases_ui";
+                            tagAsycnCases.mAsycnCasesType = AsycnTypeConfig.ASYCN_CASES_UI;
                             foreach (DictionaryEntry item in childNode.Attributes)
                             {
                                 string attribute = item.Key.ToString();
@@ -507,31 +507,31 @@ public class ResAsycnManager : MonoBehaviour
                             {
                                 if (strValue == "SCENE")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_scene";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_SCENE;
                                 }
                                 else if (strValue == "UI")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_ui";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_UI;
                                 }
                                 else if (strValue == "EFFECT")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_effect";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_EFFECT;
                                 }
                                 else if (strValue == "SOUND")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_sound";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_SOUND;
                                 }
                                 else if (strValue == "MONSTER")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_monster";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_MONSTER;
                                 }
                                 else if (strValue == "NPC")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_npc";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_NPC;
                                 }
                                 else if (strValue == "MODEL")
                                 {
-                                    tagAsycnResult.mAsycnResultsType = "results_model";
+                                    tagAsycnResult.mAsycnResultsType = AsycnTypeConfig.ASYCN_RESULTS_MODEL;
                                 }
                             }
                             else if (attribute == "resName")
@@ -542,23 +542,23 @@ public class ResAsycnManager : MonoBehaviour
                         if (!string.IsNullOrEmpty(tagAsycnResult.mAsycnResName))
                         {
                             string assetName = string.Empty;
-                            if (tagAsycnResult.mAsycnResultsType == "results_effect")
+                            if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_EFFECT)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "prefab.bundle";
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_monster")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_MONSTER)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "prefab.bundle";
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_npc")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_NPC)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "prefab.bundle";
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_model")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_MODEL)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "prefab.bundle";
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_scene")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_SCENE)
                             {
                                 if (tagAsycnResult.mAsycnResName.Contains("6001"))
                                 {
@@ -597,11 +597,11 @@ public class ResAsycnManager : MonoBehaviour
                                     assetName = "6009unity.unity3d";
                                 }
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_sound")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_SOUND)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "mp3.bundle";
                             }
-                            else if (tagAsycnResult.mAsycnResultsType == "results_ui")
+                            else if (tagAsycnResult.mAsycnResultsType == AsycnTypeConfig.ASYCN_RESULTS_UI)
                             {
                                 assetName = tagAsycnResult.mAsycnResName + "prefabPrefab.ab";
                             }
@@ -617,16 +617,16 @@ public class ResAsycnManager : MonoBehaviour
                                 tagAsycnResult.mAsycnResultsName = tagAsycnGround.mGroundName + "_" + tagAsycnResultsIndex;
                                 tagAsycnResultsIndex++;
                                 tagAsycnResult.mResSyncItem = ResAsycnManager.mLocalResSyncList[assetName];
-                                tagAsycnResult.mAsycnState = "asycn_state_no_loading";
+                                tagAsycnResult.mAsycnState = AsycnTypeConfig.ASYCN_STATE_NO_LOADING;
                                 if (tagAsycnResult.mResSyncItem.mUpdate == 0)
                                 {
-                                    tagAsycnResult.mAsycnState = "asycn_state_no_loading";
+                                    tagAsycnResult.mAsycnState = AsycnTypeConfig.ASYCN_STATE_NO_LOADING;
                                     ResAsycnManager.mAssetBundleAllSize += ResAsycnManager.mLocalResSyncList[assetName].mBundleSize;
                                     ResAsycnManager.mAssetMaxCount += 1;
                                 }
                                 else
                                 {
-                                    tagAsycnResult.mAsycnState = "asycn_state_finish";
+                                    tagAsycnResult.mAsycnState = AsycnTypeConfig.ASYCN_STATE_FINISH;
                                 }
                                 tagAsycnGround.mAsycnResultsDataList.Add(tagAsycnResult);
                             }
@@ -684,10 +684,10 @@ public class ResAsycnManager : MonoBehaviour
                 for (int i = 0; i < resultsList.Count; i++)
                 {
                     AsycnResultsData resultItem = resultsList[i];
-                    if (resultItem.mAsycnState == "asycn_state_no_loading")
+                    if (resultItem.mAsycnState == AsycnTypeConfig.ASYCN_STATE_NO_LOADING)
                     {
                         this.mAssetLoadSpaceTime = 0f;
-                        resultItem.mAsycnState = "asycn_state_loading";
+                        resultItem.mAsycnState = AsycnTypeConfig.ASYCN_STATE_LOADING;
                         mCurrAsycnGroundData.UpdateAsycnResultsData(resultItem);
                         this.WWWAssetBundle(
                             resultItem, (ResAsycnThread resAsycnThead, bool state) =>
@@ -846,7 +846,7 @@ public class ResAsycnManager : MonoBehaviour
                         AsycnResultsData ardTemp = groundTemp.mAsycnResultsDataList[i];
                         if (ardTemp.mAsycnResultsName == syncitme.mAsycnResultsName)
                         {
-                            groundTemp.mAsycnResultsDataList[i].mAsycnState = "asycn_state_no_loading";
+                            groundTemp.mAsycnResultsDataList[i].mAsycnState = AsycnTypeConfig.ASYCN_STATE_NO_LOADING;
                         }
                     }
                 }
@@ -871,7 +871,7 @@ public class ResAsycnManager : MonoBehaviour
                     AsycnResultsData ardTemp = groundTemp.mAsycnResultsDataList[i];
                     if (ardTemp.mAsycnResultsName == syncitme.mAsycnResultsName)
                     {
-                        groundTemp.mAsycnResultsDataList[i].mAsycnState = "asycn_state_finish";
+                        groundTemp.mAsycnResultsDataList[i].mAsycnState = AsycnTypeConfig.ASYCN_STATE_FINISH;
                     }
                 }
             }
@@ -1162,7 +1162,7 @@ public class ResAsycnManager : MonoBehaviour
             }
             foreach (AsycnCasesData casesData in ground.mAsycnCasesDataList)
             {
-                if (casesData != null && casesData.mAsycnCasesType == "cases_ui" && casesData.mAsycnCasesID == cacheFileName)
+                if (casesData != null && casesData.mAsycnCasesType == AsycnTypeConfig.ASYCN_CASES_UI && casesData.mAsycnCasesID == cacheFileName)
                 {
                     if (ground.checkAsycnResultsState())
                     {
@@ -1224,7 +1224,7 @@ public class ResAsycnManager : MonoBehaviour
             }
             foreach (AsycnCasesData casesData in ground.mAsycnCasesDataList)
             {
-                if (casesData != null && casesData.mAsycnCasesType == "cases_scene" && casesData.mAsycnCasesID == sceneid)
+                if (casesData != null && casesData.mAsycnCasesType == AsycnTypeConfig.ASYCN_CASES_SCENE && casesData.mAsycnCasesID == sceneid)
                 {
                     if (ground.checkAsycnResultsState())
                     {
@@ -1288,7 +1288,7 @@ public class ResAsycnManager : MonoBehaviour
             }
             foreach (AsycnCasesData casesData in ground.mAsycnCasesDataList)
             {
-                if (casesData != null && casesData.mAsycnCasesType == "cases_sound" && casesData.mAsycnCasesID == cacheFileName)
+                if (casesData != null && casesData.mAsycnCasesType == AsycnTypeConfig.ASYCN_CASES_SOUND && casesData.mAsycnCasesID == cacheFileName)
                 {
                     if (ground.checkAsycnResultsState())
                     {
