@@ -48,7 +48,7 @@ public class AsycnGroundData
                 }
             }
         }
-        mAsycnState = flag ? false : true;
+        mAsycnState = !flag;
         return mAsycnState;
     }
 

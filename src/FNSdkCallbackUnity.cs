@@ -129,7 +129,7 @@ public class FNSdkCallbackUnity : MonoBehaviour {
         {
             string funName=strArrISupportFunction[i];
             string strSupprot=strArrISupportFunction[i+1];
-            bool suppot=strSupprot=="true"?true:false;
+            bool suppot=strSupprot=="true";
             if(_supportFunction.ContainsKey(funName))
             {
                 _supportFunction[funName]=suppot;

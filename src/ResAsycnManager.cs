@@ -366,7 +366,7 @@ public class ResAsycnManager : MonoBehaviour
                         temp.mBundleSize = item.Value.GetSize();
                         temp.mBundleVersion = item.Value.GetVersion();
                         temp.mRelativePath = item.Value.GetPath();
-                        temp.mAsyncVersion = (int)item.Value.GetAsycnVersion();
+                        temp.mAsyncVersion = item.Value.GetAsycnVersion();
                         ResAsycnManager.mLocalResSyncList.Add(item.Key, temp);
                     }
                 }
@@ -673,8 +673,6 @@ public class ResAsycnManager : MonoBehaviour
 
     private void SyncAssets()
     {
-        string tagCachePath = Application.persistentDataPath;
-        string baseDataPath = string.Empty;
         //当前资源组同步完后，接着同步下一个资源组，如果没有同步完则继续同步
         if (mCurrAsycnGroundData != null)
         {
@@ -1090,20 +1088,11 @@ public class ResAsycnManager : MonoBehaviour
         {
             File.Delete(filePath);
         }
-        StreamWriter sw = File.CreateText(filePath);
-        try
+        using (StreamWriter sw = File.CreateText(filePath))
         {
             sw.Write(text);
             sw.Flush();
             sw.Close();
-        }
-        finally
-        {
-            if (sw != null)
-            {
-                sw.Dispose();
-            }
-
         }
 
         string dataTemp = File.ReadAllText(filePath);

@@ -313,7 +313,7 @@ public class ResSyncManager : MonoBehaviour
                     resSyncItem.mBundleSize = item.Value.GetSize();
                     resSyncItem.mBundleVersion = item.Value.GetVersion();
                     resSyncItem.mRelativePath = item.Value.GetPath();
-                    resSyncItem.mAsyncVersion = (int)item.Value.GetAsycnVersion();
+                    resSyncItem.mAsyncVersion = item.Value.GetAsycnVersion();
 
                     mLocalResSyncDict.Add(item.Key, resSyncItem);
                 }
@@ -458,7 +458,7 @@ public class ResSyncManager : MonoBehaviour
                     if (bundleSize >= 2 * 1024 * 1024)
                     {
 
-                        string sizeStr = ((float)bundleSize / (1024f * 1024f)).ToString("0.00") + "M";
+                        string sizeStr = (bundleSize / (1024f * 1024f)).ToString("0.00") + "M";
 
                         WelrovoForwardLoadingUIManager.Instance.OpenTipsView(2, "需要更新 " + sizeStr + " 的更新包，是否更新？", "立即更新", () =>
                         {
@@ -493,7 +493,7 @@ public class ResSyncManager : MonoBehaviour
         {
             if (mProgressCallback != null)
             {
-                mProgressCallback((float)(_syncCounter + 1) / (float)mUpdateResSyncList.Count, "(" + (mLoadCompleteAssetSize / (1024f * 1024f)).ToString("0.00") + "M" + " / " + (mLoadAllAssetSize / (1024f * 1024f)).ToString("0.00") + "M" + ") ");
+                mProgressCallback((float)(_syncCounter + 1) / mUpdateResSyncList.Count, "(" + (mLoadCompleteAssetSize / (1024f * 1024f)).ToString("0.00") + "M" + " / " + (mLoadAllAssetSize / (1024f * 1024f)).ToString("0.00") + "M" + ") ");
             }
 
             DownLoadConfig(ServerConfigUrl + SystemConfig.serverConfig.gameVersion + "/" + mUpdateResSyncList[_syncCounter].mRelativePath + mUpdateResSyncList[_syncCounter].mBundleName, OnAssetLoaded, OnAssetLoadFail, _syncCounter, true);
@@ -1060,19 +1060,11 @@ public class ResSyncManager : MonoBehaviour
             File.Delete(path);
         }
 
-        StreamWriter sw = File.CreateText(path);
-        try
+        using (StreamWriter sw = File.CreateText(path))
         {
             sw.Write(content);
             sw.Flush();
             sw.Close();
-        }
-        finally
-        {
-            if (sw != null)
-            {
-                sw.Dispose();
-            }
         }
 
         //先读取，将文件删除掉，再保存

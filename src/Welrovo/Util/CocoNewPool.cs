@@ -18,7 +18,7 @@ namespace Welrovo.Util
                 m_objList.RemoveAt(i);
                 return tmp;
             }
-            return default(T) != null ? default(T) : new T();
+            return new T();
         }
 
         public void Push(T obj)
