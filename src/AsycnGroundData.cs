@@ -36,7 +36,7 @@ public class AsycnGroundData
     /// </summary>
     public bool checkAsycnResultsState()
     {
-        bool flag = false;
+        bool unfinished = false;
         if (mAsycnResultsDataList.Count > 0)
         {
             foreach (AsycnResultsData item in mAsycnResultsDataList)
@@ -44,11 +44,11 @@ public class AsycnGroundData
                 if (item == null) continue;
                 if (item.mAsycnState != AsycnTypeConfig.ASYCN_STATE_FINISH)
                 {
-                    flag = true;
+                    unfinished = true;
                 }
             }
         }
-        mAsycnState = !flag;
+        mAsycnState = !unfinished;
         return mAsycnState;
     }
 
@@ -58,7 +58,7 @@ public class AsycnGroundData
     /// </summary>
     public List<AsycnResultsData> GetNoLoadingAsycnList()
     {
-        List<AsycnResultsData> mList = new List<AsycnResultsData>();
+        List<AsycnResultsData> noLoadingList = new List<AsycnResultsData>();
         if (mAsycnResultsDataList.Count > 0)
         {
             foreach (AsycnResultsData item in mAsycnResultsDataList)
@@ -66,11 +66,11 @@ public class AsycnGroundData
                 if (item == null) continue;
                 if (item.mAsycnState == AsycnTypeConfig.ASYCN_STATE_NO_LOADING)
                 {
-                    mList.Add(item);
+                    noLoadingList.Add(item);
                 }
             }
         }
-        return mList;
+        return noLoadingList;
     }
 
     /// <summary>

@@ -67,9 +67,9 @@ public class CopyFile2Persistent : MonoBehaviour
         StartCoroutine(VersionManager.Instance.loadConfig(delegate(bool state)
         {
             //加载Config
-            string str = Convert.ToInt64((DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
+            string timeStamp = Convert.ToInt64((DateTime.UtcNow - new System.DateTime(1970, 1, 1, 0, 0, 0, 0)).TotalSeconds).ToString();
             //加载线上版本配置
-            string url = ResSyncManager.ServerConfigUrl + "Config.bytes" + "?" + str; //获取资源服务器上的Config配置文件路径
+            string url = ResSyncManager.ServerConfigUrl + "Config.bytes" + "?" + timeStamp; //获取资源服务器上的Config配置文件路径
             WWWManager.Instance.load(url,
             delegate(WWW www)
             {
@@ -164,25 +164,25 @@ public class CopyFile2Persistent : MonoBehaviour
 
         for (int i = 0; i < loader.RowsNum; i++)
         {
-            List<FIELD> lfd = loader.GetFieldsByIndex(i);
+            List<FIELD> fields = loader.GetFieldsByIndex(i);
             try
             {
                 int j = 0;
                 ResSyncItem resSyncItem = new ResSyncItem();
-                resSyncItem.mBundleId = Convert.ToInt32(lfd[j++].FieldValueStr);
-                resSyncItem.mBundleName = lfd[j++].FieldValueStr;
-                string assetIdString = lfd[j++].FieldValueStr;
+                resSyncItem.mBundleId = Convert.ToInt32(fields[j++].FieldValueStr);
+                resSyncItem.mBundleName = fields[j++].FieldValueStr;
+                string assetIdString = fields[j++].FieldValueStr;
                 assetIdString = assetIdString.Trim(new char[] { '"', '\\' });
                 List<ulong> assetIdsDest = null;
                 BundleID.ParserAssetIDList(assetIdString, ",", ref assetIdsDest);
                 resSyncItem.mAssetIds = assetIdsDest;
-                resSyncItem.mRelativePath = lfd[j++].FieldValueStr;
-                resSyncItem.mBundleVersion = lfd[j++].FieldValueStr;
-                resSyncItem.mBundleSize = Convert.ToInt32(lfd[j++].FieldValueStr);
-                resSyncItem.mUseCache = Convert.ToBoolean(Convert.ToInt32(lfd[j++].FieldValueStr));
-                resSyncItem.mUpdate = Convert.ToInt32(lfd[j++].FieldValueStr);
-                resSyncItem.mTimestamp = Convert.ToInt32(lfd[j++].FieldValueStr);
-                resSyncItem.mAsyncVersion = Convert.ToInt32(lfd[j++].FieldValueStr); //是否同步到本地缓存目录下 （ 0不同步 1安装时打包同步 2启动时同步 3热补丁 ）
+                resSyncItem.mRelativePath = fields[j++].FieldValueStr;
+                resSyncItem.mBundleVersion = fields[j++].FieldValueStr;
+                resSyncItem.mBundleSize = Convert.ToInt32(fields[j++].FieldValueStr);
+                resSyncItem.mUseCache = Convert.ToBoolean(Convert.ToInt32(fields[j++].FieldValueStr));
+                resSyncItem.mUpdate = Convert.ToInt32(fields[j++].FieldValueStr);
+                resSyncItem.mTimestamp = Convert.ToInt32(fields[j++].FieldValueStr);
+                resSyncItem.mAsyncVersion = Convert.ToInt32(fields[j++].FieldValueStr); //是否同步到本地缓存目录下 （ 0不同步 1安装时打包同步 2启动时同步 3热补丁 ）
                 resSyncDict.Add(resSyncItem.mBundleName, resSyncItem);
             }
             catch (FormatException e)

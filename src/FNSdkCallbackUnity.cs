@@ -128,15 +128,15 @@ public class FNSdkCallbackUnity : MonoBehaviour {
         for(int i=0;i+1<strArrISupportFunction.Length;i+=2)
         {
             string funName=strArrISupportFunction[i];
-            string strSupprot=strArrISupportFunction[i+1];
-            bool suppot=strSupprot=="true";
+            string strSupport=strArrISupportFunction[i+1];
+            bool support=strSupport=="true";
             if(_supportFunction.ContainsKey(funName))
             {
-                _supportFunction[funName]=suppot;
+                _supportFunction[funName]=support;
             }
             else
             {
-                _supportFunction.Add(funName,suppot);
+                _supportFunction.Add(funName,support);
             }
         }
     }

@@ -688,11 +688,11 @@ public class ResAsycnManager : MonoBehaviour
                         resultItem.mAsycnState = AsycnTypeConfig.ASYCN_STATE_LOADING;
                         mCurrAsycnGroundData.UpdateAsycnResultsData(resultItem);
                         this.WWWAssetBundle(
-                            resultItem, (ResAsycnThread resAsycnThead, bool state) =>
+                            resultItem, (ResAsycnThread resAsycnThread, bool state) =>
 							{
 								DriverLib.Invoke(() =>
 								{
-									this.WWWAssetBundleCallBack(resAsycnThead, state);
+									this.WWWAssetBundleCallBack(resAsycnThread, state);
 								});
 							}
                         );
@@ -728,9 +728,9 @@ public class ResAsycnManager : MonoBehaviour
         }
 
         int currIndex = 10000;
-        bool flag = true;
+        bool searching = true;
         mCurrAsycnGroundData = null;
-        while (flag)
+        while (searching)
         {
             bool tagFinishAllResource = true;
             AsycnGroundData tagGround = null;
@@ -758,7 +758,7 @@ public class ResAsycnManager : MonoBehaviour
 
             if (tagFinishAllResource)
             {//已经全部资源加载完成
-                flag = false;
+                searching = false;
                 this.AsyncServerAssetResFinish();
                 return;
             }
@@ -770,7 +770,7 @@ public class ResAsycnManager : MonoBehaviour
                 }
                 else
                 {
-                    flag = false;
+                    searching = false;
                 }
             }
         }
@@ -809,25 +809,25 @@ public class ResAsycnManager : MonoBehaviour
 
         SystemConfig.CreateDirectory(path);
 
-        ResAsycnThread tagThead = new ResAsycnThread();
-        tagThead.mAsycnThreadCallback = callback;
-        tagThead.mResSyncItem = asycnResults.mResSyncItem;
-        tagThead.mGroundName = asycnResults.mGroundName;
-        tagThead.mAsycnResultsName = asycnResults.mAsycnResultsName;
+        ResAsycnThread tagThread = new ResAsycnThread();
+        tagThread.mAsycnThreadCallback = callback;
+        tagThread.mResSyncItem = asycnResults.mResSyncItem;
+        tagThread.mGroundName = asycnResults.mGroundName;
+        tagThread.mAsycnResultsName = asycnResults.mAsycnResultsName;
 
         LoggerHelper.Info("------------------------------------(Next One.)");
         LoggerHelper.Info("***创建一个线程(" + mAssetLoadCount + ") G:" + asycnResults.mGroundName + "  R:" + asycnResults.mResSyncItem.mBundleName + " urlFilePath:" + urlFilePath + " saveFilePath:" + saveFilePath);
-        tagThead.mAsycnThread = new Thread(
+        tagThread.mAsycnThread = new Thread(
             () => 
             {
                 HttpHelper helper = new HttpHelper();
-                helper.AsyDownLoad(urlFilePath, saveFilePath, tagThead);
+                helper.AsyDownLoad(urlFilePath, saveFilePath, tagThread);
             }
         );
-        tagThead.mAsycnThread.Start();
+        tagThread.mAsycnThread.Start();
     }
 
-    private void WWWAssetBundleCallBack(ResAsycnThread syncitme, bool state)
+    private void WWWAssetBundleCallBack(ResAsycnThread resAsycnThread, bool state)
     {
         if (!state)
         {
@@ -837,19 +837,19 @@ public class ResAsycnManager : MonoBehaviour
                 {
                     continue;
                 }
-                if (groundTemp.mGroundName == syncitme.mGroundName)
+                if (groundTemp.mGroundName == resAsycnThread.mGroundName)
                 {
                     for (int i = 0; i < groundTemp.mAsycnResultsDataList.Count; i++)
                     {
                         AsycnResultsData ardTemp = groundTemp.mAsycnResultsDataList[i];
-                        if (ardTemp.mAsycnResultsName == syncitme.mAsycnResultsName)
+                        if (ardTemp.mAsycnResultsName == resAsycnThread.mAsycnResultsName)
                         {
                             groundTemp.mAsycnResultsDataList[i].mAsycnState = AsycnTypeConfig.ASYCN_STATE_NO_LOADING;
                         }
                     }
                 }
             }
-            LoggerHelper.Info("***ResAsycnManager:WWWAssetBundleCallBack() 资源加载失败, The asset: " + syncitme.mResSyncItem.mBundleName);
+            LoggerHelper.Info("***ResAsycnManager:WWWAssetBundleCallBack() 资源加载失败, The asset: " + resAsycnThread.mResSyncItem.mBundleName);
             //重新触发下载
             mWillCheckEquipmentEnv = true;
             mWillCheckEquipSpaceTime = 0f;
@@ -862,12 +862,12 @@ public class ResAsycnManager : MonoBehaviour
             {
                 continue;
             }
-            if (groundTemp.mGroundName == syncitme.mGroundName)
+            if (groundTemp.mGroundName == resAsycnThread.mGroundName)
             {
                 for (int i = 0; i < groundTemp.mAsycnResultsDataList.Count; i++)
                 {
                     AsycnResultsData ardTemp = groundTemp.mAsycnResultsDataList[i];
-                    if (ardTemp.mAsycnResultsName == syncitme.mAsycnResultsName)
+                    if (ardTemp.mAsycnResultsName == resAsycnThread.mAsycnResultsName)
                     {
                         groundTemp.mAsycnResultsDataList[i].mAsycnState = AsycnTypeConfig.ASYCN_STATE_FINISH;
                     }
@@ -875,10 +875,10 @@ public class ResAsycnManager : MonoBehaviour
             }
         }
 
-        if (syncitme != null && syncitme.mResSyncItem != null && mLocalResSyncList.ContainsKey(syncitme.mResSyncItem.mBundleName))
+        if (resAsycnThread != null && resAsycnThread.mResSyncItem != null && mLocalResSyncList.ContainsKey(resAsycnThread.mResSyncItem.mBundleName))
         {
-            mLocalResSyncList[syncitme.mResSyncItem.mBundleName].mUpdate = 1;
-            mTagLoadAssetAllSize += (ulong)mLocalResSyncList[syncitme.mResSyncItem.mBundleName].mBundleSize;
+            mLocalResSyncList[resAsycnThread.mResSyncItem.mBundleName].mUpdate = 1;
+            mTagLoadAssetAllSize += (ulong)mLocalResSyncList[resAsycnThread.mResSyncItem.mBundleName].mBundleSize;
         }
 
         mHaveFinishCount = mHaveFinishCount + 1;
@@ -890,7 +890,7 @@ public class ResAsycnManager : MonoBehaviour
         }
 
         ResAsycnManager.mAssetLoadCount += 1;
-        mAssetLoadFile = syncitme.mResSyncItem.mBundleName;
+        mAssetLoadFile = resAsycnThread.mResSyncItem.mBundleName;
         mWillUpdateSlider = true;
         mWillCheckEquipmentEnv = true;
         mWillCheckEquipSpaceTime = 0f;
@@ -962,21 +962,21 @@ public class ResAsycnManager : MonoBehaviour
 
     private bool LocalResSynsConfigEx(string text)
     {
-        string tagTest = text;
-        if (string.IsNullOrEmpty(tagTest))
+        string tagText = text;
+        if (string.IsNullOrEmpty(tagText))
         {
             return false;
         }
 
         if (SystemConfig.openDataEncrypt)
         {
-            tagTest = DESCrypto.DecryptDES(tagTest, DESCrypto.keyss);
+            tagText = DESCrypto.DecryptDES(tagText, DESCrypto.keyss);
         }
 
         ResAsycnManager.mLocalResSyncList.Clear();
 
         TABFileLoad file = new TABFileLoad("VerFile.bytes");
-        file.OpenFromText(tagTest);
+        file.OpenFromText(tagText);
         for (int i = 0; i != file.RowsNum; ++i)
         {
             List<FIELD> row = file.GetFieldsByIndex(i);
@@ -988,10 +988,10 @@ public class ResAsycnManager : MonoBehaviour
                 item.mBundleId = Convert.ToInt32(row[index++].FieldValueStr);
                 item.mBundleName = row[index++].FieldValueStr;
 
-                var sarry = row[index++].FieldValueStr;
-                sarry = sarry.Trim(new char[] { '\"', '\\' });
+                var assetIds = row[index++].FieldValueStr;
+                assetIds = assetIds.Trim(new char[] { '\"', '\\' });
                 List<ulong> idList = null;
-                BundleID.ParserAssetIDList(sarry, ",", ref idList);
+                BundleID.ParserAssetIDList(assetIds, ",", ref idList);
                 item.mAssetIds = idList;
 
                 item.mRelativePath = row[index++].FieldValueStr;                
@@ -1033,10 +1033,10 @@ public class ResAsycnManager : MonoBehaviour
                 mLocalResSyncListEx.Add(item.Value);
             }
         }
-        Thread tag = new Thread(
+        Thread saveThread = new Thread(
             () => { while (SaveAsycnListToVerFile(mLocalResSyncListEx, path)) { } }
         );
-        tag.Start();
+        saveThread.Start();
 
     }
 
@@ -1318,31 +1318,31 @@ public class ResAsycnManager : MonoBehaviour
         }
         else
         {
-            string vv = "IN3G";
+            string sliderView = "IN3G";
             if (fromLoginScene)
             {
-                vv = "IN3G_FROM_LOGIN_SCENE";
+                sliderView = "IN3G_FROM_LOGIN_SCENE";
             }
             if (ResAsycnManager.WifiEquipmenInfo == "WIFI")
             {
-                vv = "INWIFI";
+                sliderView = "INWIFI";
                 if (fromLoginScene)
                 {
-                    vv = "INWIFI_FROM_LOGIN_SCENE";
+                    sliderView = "INWIFI_FROM_LOGIN_SCENE";
                 }
             }
             else if (ResAsycnManager.WifiEquipmenInfo == "ALL")
             {
                 if (ResAsycnManager.mAssetLoadOpenState)
                 {
-                    vv = "IN3GLOADING";
+                    sliderView = "IN3GLOADING";
                 }
                 else
                 {
-                    vv = "IN3GSTOP";
+                    sliderView = "IN3GSTOP";
                 }
             }
-            mOpenAsycnStateSliderViewCallback(true, vv);
+            mOpenAsycnStateSliderViewCallback(true, sliderView);
         }
     }
 }

@@ -81,25 +81,25 @@ public class ResSyncManager : MonoBehaviour
             }
         }
 
-        SyncServerRes((float progress01, string msg01) =>
+        SyncServerRes((float syncProgress, string syncMsg) =>
         {
             if (progress != null)
             {
-                progress(progress01, msg01);
+                progress(syncProgress, syncMsg);
             }
         },
-        (bool state1) =>
+        (bool finishState) =>
         {
             if (finish != null)
             {
-                finish(state1);
+                finish(finishState);
             }
         },
-        (bool state2) =>
+        (bool runState) =>
         {
             if (runcallback != null)
             {
-                runcallback(state2);
+                runcallback(runState);
             }
         });
     }
@@ -486,7 +486,7 @@ public class ResSyncManager : MonoBehaviour
     
     private int _syncCounter = 0;
     private int haveSycnResCount = 0;
-    private ulong tagLoadAseetAllSize = 0;
+    private ulong tagLoadAssetAllSize = 0;
     private void SyncAssets()
     {
         if (_syncCounter < mUpdateResSyncList.Count)
@@ -760,14 +760,14 @@ public class ResSyncManager : MonoBehaviour
         }
 
         mLoadCompleteAssetSize += mUpdateResSyncList[_syncCounter].mBundleSize;
-        tagLoadAseetAllSize += (ulong)mUpdateResSyncList[_syncCounter].mBundleSize;
+        tagLoadAssetAllSize += (ulong)mUpdateResSyncList[_syncCounter].mBundleSize;
 
         haveSycnResCount++;
-        if (haveSycnResCount >= 5 || tagLoadAseetAllSize >= 1 * 1000 * 1000)//一次5个 or 约1M时做一次保存
+        if (haveSycnResCount >= 5 || tagLoadAssetAllSize >= 1 * 1000 * 1000)//一次5个 or 约1M时做一次保存
         {
             SaveServerSycnToVerFile();
             haveSycnResCount = 0;
-            tagLoadAseetAllSize = 0;
+            tagLoadAssetAllSize = 0;
         }
 
         _syncCounter++;

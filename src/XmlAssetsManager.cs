@@ -27,8 +27,8 @@ public class XmlAssetsManager
 
     System.Action<bool> finishCallBack = null;
     System.Action<int, int> progressCallBack = null;
-    int mTagLoadConfigErroyTimes = 0;
-    List<string> mResErroyConfigsPathList = new List<string>();
+    int mTagLoadConfigErrorTimes = 0;
+    List<string> mResErrorConfigsPathList = new List<string>();
 
     private XmlAssetsManager()
     {
@@ -368,8 +368,8 @@ public class XmlAssetsManager
         }
         pathList.Add(pathMusicBundle);
 
-        mTagLoadConfigErroyTimes = 0;
-        mResErroyConfigsPathList.Clear();
+        mTagLoadConfigErrorTimes = 0;
+        mResErrorConfigsPathList.Clear();
         LoadResConfigData(pathList, progressCallBack, finishCallBack);
     }
     public void LoadResConfigData(List<string> pathList, System.Action<int, int> progress, System.Action<bool> callback)
@@ -415,7 +415,7 @@ public class XmlAssetsManager
                 }
                 else {
                     
-                        mResErroyConfigsPathList.Add(path);
+                        mResErrorConfigsPathList.Add(path);
                 }
                 currCount++;
 
@@ -433,26 +433,26 @@ public class XmlAssetsManager
                 if (progress != null) progress(currCount, allCount);
                 if (currCount >= allCount)
                 {
-                    mTagLoadConfigErroyTimes++;
-                    if(mResErroyConfigsPathList.Count<=0)
+                    mTagLoadConfigErrorTimes++;
+                    if(mResErrorConfigsPathList.Count<=0)
                     {
-                        mResErroyConfigsPathList.Clear();
+                        mResErrorConfigsPathList.Clear();
                         if (callback != null) callback(true);
                         return;
                     }
 
-                    if(mTagLoadConfigErroyTimes>=3)
+                    if(mTagLoadConfigErrorTimes>=3)
                     {
                         if (callback != null) callback(false);
                         return;
                     }
 
                     List<string> list = new List<string>();
-                    foreach(string str in mResErroyConfigsPathList)
+                    foreach(string str in mResErrorConfigsPathList)
                     {
                         list.Add(str);
                     }
-                    mResErroyConfigsPathList.Clear();
+                    mResErrorConfigsPathList.Clear();
                     LoadResConfigData(list, progress, callback);
                 }
             };
@@ -546,8 +546,8 @@ public class XmlAssetsManager
 		    }
 		    pathList.Add(pathFont);
         }	
-        mTagLoadConfigErroyTimes = 0;
-        mResErroyConfigsPathList.Clear();
+        mTagLoadConfigErrorTimes = 0;
+        mResErrorConfigsPathList.Clear();
         LoadResConfigData(pathList, progress, callback);
     }
 }
